@@ -1,0 +1,8 @@
+namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
+{
+    public enum MessageType
+    {
+        Action,
+        Message
+    }
+}
