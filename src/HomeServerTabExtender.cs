@@ -283,7 +283,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
                         try
                         {
-                            lvItem.SubItems.Add(WOL.GetMacAddress(ci.ComputerName));
+                            lvItem.SubItems.Add((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TelraRen\AutoExit\" + ci.ComputerName, "MACAddress", null) ?? WOL.GetMacAddress(ci.ComputerName));
                         }
                         catch (Exception exc)
                         {
@@ -874,7 +874,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                         uint minor;
                         int online;
 
-                        _GetMachineInfo(m_ShutdownInfo.machine, out major, out minor, out online);
+                        _GetMachineInfo(m_MachinesListview.SelectedItems[0].SubItems[0].Text, out major, out minor, out online);
 
                         m_ShutdownInfo.key = 0x0349;
                         if (useclients)

@@ -45,8 +45,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
         }
 
         /// <summary>
-        /// Takes comma-separated addresses, each six colon-separated hex octets, e.g.
-        /// "00:1A:2B:3C:4D:5E". If a later entry throws, packets for earlier entries were already
+        /// Takes comma-separated addresses, each six hex octets separated by ':' or '-', e.g.
+        /// "00:1A:2B:3C:4D:5E" or "00-1A-2B-3C-4D-5E". If a later entry throws, packets for earlier entries were already
         /// sent.
         /// </summary>
         public static void SendWOLPacket(string macAddress)
@@ -56,7 +56,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             int i;
             foreach (string macAddressEach in macAddress.Split(','))
             {
-                macAddressArray = macAddressEach.Split(':');
+                macAddressArray = macAddressEach.Split(':', '-');
                 macByte = new byte[6];
                 if (macAddressArray.Length == 6)
                 {

@@ -23,6 +23,10 @@ namespace HomeServerConsoleTab.AutoExit.Tests
     {
         public const string Key = @"SOFTWARE\TelraRen\AutoExit";
         public static readonly string Folder = Path.GetDirectoryName(typeof(ConsoleWindow).Assembly.Location);
+        /// <summary>
+        /// Where the tab keeps its files: the folder of the process that runs the tests.
+        /// </summary>
+        public static readonly string Data = Application.StartupPath;
         static readonly string[] Saved = { @"SOFTWARE\TelraRen", WHSInfoIF.WHSInfo.ClientsKey };
         readonly List<KeyValuePair<string, Tuple<object, RegistryValueKind>>> m_Registry = new List<KeyValuePair<string, Tuple<object, RegistryValueKind>>>();
         public ConsoleWindow Window;
@@ -41,8 +45,8 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             foreach (string path in Saved) Registry.LocalMachine.DeleteSubKeyTree(path, false);
             Set("ShowFirst20", 0);
             Set("CheckForUpdates", 0);
-            File.Delete(Path.Combine(Folder, "autoexit.dat"));
-            File.Delete(Path.Combine(Folder, "aestatistics.dat"));
+            File.Delete(Path.Combine(Data, "autoexit.dat"));
+            File.Delete(Path.Combine(Data, "aestatistics.dat"));
             m_Timer.Tick += Tick;
             FillClients(clients.Length > 0 ? clients : new[] { "DESKTOP;Living room;127.0.0.2;1;00:11:22:33:44:55;10;0", "LAPTOP;Upstairs;127.0.0.3;0;66:77:88:99:AA:BB;6;1" });
         }
