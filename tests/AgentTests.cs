@@ -22,7 +22,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         {
             m_Listener = new TcpListener(IPAddress.Parse(address), port);
             m_Listener.Start();
-            m_Request = Task.Run(() =>
+            m_Request = Task.Factory.StartNew(() =>
             {
                 using (TcpClient client = m_Listener.AcceptTcpClient())
                 {
@@ -35,7 +35,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
                     stream.Write(Encoding.UTF8.GetBytes("OK"), 0, 2);
                     return stream.Read(buffer, 0, buffer.Length) == 0 ? request : "not disconnected: " + request;
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         public bool Got { get { return m_Request.IsCompleted; } }
