@@ -85,7 +85,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             using (Harness h = new Harness().Open())
             using (Agent agent = new Agent("127.0.0.2", AEProtocol.PortTray))
             {
-                h.Dialogs(form => { Harness.All(form).OfType<System.Windows.Forms.TextBox>().Single().Text = "Dinner||is ready"; Harness.Ok(form); });
+                h.Dialogs(form => { Harness.All(form).OfType<Microsoft.HomeServer.Controls.PropertyPageEditableTextBoxField>().Single().Text = "Dinner||is ready"; Harness.Ok(form); });
                 h.Menu("DESKTOP", "Send message");
                 Assert.Equal("MSG||2||15||Dinneris ready||10||0||EOT", agent.Wait());
             }

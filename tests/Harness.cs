@@ -35,6 +35,8 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         public readonly List<string> Seen = new List<string>();
         readonly Queue<Action<Form>> m_Steps = new Queue<Action<Form>>();
         readonly System.Windows.Forms.Timer m_Timer = new System.Windows.Forms.Timer { Interval = 100 };
+        readonly Stopwatch m_Handled = new Stopwatch();
+        Form m_Last;
 
         /// <summary>
         /// clients: "name;description;IP address;online;MAC;OS major;OS minor" lines.
@@ -48,6 +50,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             File.Delete(Path.Combine(Data, "autoexit.dat"));
             File.Delete(Path.Combine(Data, "aestatistics.dat"));
             m_Timer.Tick += Tick;
+            m_Timer.Start();
             FillClients(clients.Length > 0 ? clients : new[] { "DESKTOP;Living room;127.0.0.2;1;00:11:22:33:44:55;10;0", "LAPTOP;Upstairs;127.0.0.3;0;66:77:88:99:AA:BB;6;1" });
         }
 
@@ -95,24 +98,28 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         }
 
         /// <summary>
-        /// Each step acts on the next modal dialog that is open, in its own thread; Seen gets
-        /// "caption: text" of each.
+        /// Each step acts on the next modal dialog that opens, in the dialog's own thread; a dialog
+        /// that no step waits for is closed. Seen gets "caption: text" of each.
         /// </summary>
         public void Dialogs(params Action<Form>[] steps)
         {
             foreach (Action<Form> step in steps) m_Steps.Enqueue(step);
-            m_Timer.Start();
         }
 
         void Tick(object sender, EventArgs e)
         {
             Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (form == null || m_Steps.Count == 0) return;
-            if (m_Steps.Count == 1) m_Timer.Stop();
+            if (form == null || (form == m_Last && m_Handled.ElapsedMilliseconds < 400)) return;
+            m_Last = form;
+            m_Handled.Restart();
             FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             Seen.Add(form.Text + ": " + (text == null ? "" : text.GetValue(form)));
-            Action<Form> step = m_Steps.Dequeue();
-            form.BeginInvoke((MethodInvoker)(() => step(form)));
+            Action<Form> step = m_Steps.Count > 0 ? m_Steps.Dequeue() : f => f.Close();
+            form.BeginInvoke((MethodInvoker)(() =>
+            {
+                try { step(form); }
+                catch (Exception exc) { Seen.Add("step failed: " + exc.Message); form.Close(); }
+            }));
         }
 
         public static Action<Form> Click(string button)

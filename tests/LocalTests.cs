@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
+using Microsoft.HomeServer.Controls;
 using Microsoft.HomeServer.HomeServerConsoleTab.AutoExit;
 using Microsoft.Win32;
 using Xunit;
@@ -36,10 +37,10 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             using (Harness h = new Harness("DESKTOP;;127.0.0.2;1;;10;0", "VISTA;;127.0.0.3;1;;6;0"))
             {
                 Harness.Set("UseClient", 0);
-                h.Open().Dialogs(form => { Harness.All(form).OfType<TextBox>().Single().Text = "Hi"; Harness.Ok(form); });
+                h.Open().Dialogs(form => { Harness.All(form).OfType<PropertyPageEditableTextBoxField>().Single().Text = "Hi"; Harness.Ok(form); });
                 Assert.Equal("sengcore: AESystemCall method=15 machine=127.0.0.2 timeout=0 reason=0x00000000 message=Hi\n",
                     Harness.Stdout(() => h.Menu("DESKTOP", "Send message"), o => o.Contains("\n")));
-                h.Dialogs(form => { Harness.All(form).OfType<TextBox>().Single().Text = "Hi"; Harness.Ok(form); }, Harness.Ok, Harness.Ok, Harness.Ok, Harness.Ok, Harness.Ok);
+                h.Dialogs(form => { Harness.All(form).OfType<PropertyPageEditableTextBoxField>().Single().Text = "Hi"; Harness.Ok(form); }, Harness.Ok, Harness.Ok, Harness.Ok, Harness.Ok, Harness.Ok);
                 h.Menu("VISTA", "Send message");
                 foreach (string item in new[] { "Sleep", "Hibernate", "Log off", "Lock Workstation" }) h.Menu("DESKTOP", item);
                 Assert.Equal(new[] { "Send message: ", "Warning: This version of Windows doesn't support this feature!", Unsupported, Unsupported, Unsupported, Unsupported }, h.Seen.Skip(1));
@@ -81,7 +82,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         {
             using (Harness h = new Harness().Open())
             {
-                Action<Form> enter(string text) => form => { Harness.All(form).OfType<TextBox>().Single().Text = text; Harness.Ok(form); };
+                Action<Form> enter(string text) => form => { Harness.All(form).OfType<PropertyPageEditableTextBoxField>().Single().Text = text; Harness.Ok(form); };
                 h.Dialogs(enter("00:11:22:33:44:66,00-11-22-33-44-77"));
                 h.Menu("DESKTOP", "Edit MAC address");
                 Assert.Equal("00:11:22:33:44:66,00-11-22-33-44-77", h.Row("DESKTOP").SubItems[4].Text);
