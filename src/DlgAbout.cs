@@ -51,7 +51,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             this.VendorLink.LinkClicked += new LinkLabelLinkClickedEventHandler(this.VendorLink_LinkClicked);
             this.okButton.DialogResult = DialogResult.OK;
             this.okButton.Location = new Point(315, 90);
-            this.okButton.Size = new Size(75, 21);
+            this.okButton.Size = new Size(75, 25);
             this.okButton.Text = "&OK";
             this.AcceptButton = this.okButton;
             this.CancelButton = this.okButton;

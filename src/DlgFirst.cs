@@ -43,7 +43,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             this.DontShowCheckBox.Location = new Point(15, 80);
             this.DontShowCheckBox.Text = "Don't show this again";
             this.okButton.Location = new Point(347, 100);
-            this.okButton.Size = new Size(75, 21);
+            this.okButton.Size = new Size(75, 25);
             this.okButton.Text = "&OK";
             this.okButton.Click += new EventHandler(this.btnOK_Click);
             this.AcceptButton = this.okButton;

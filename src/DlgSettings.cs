@@ -68,10 +68,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             this.UseClientCheckBox.Text = "Use Client";
             this.CancelationButton.DialogResult = DialogResult.Cancel;
             this.CancelationButton.Location = new Point(264, 140);
-            this.CancelationButton.Size = new Size(75, 21);
+            this.CancelationButton.Size = new Size(75, 25);
             this.CancelationButton.Text = "&Cancel";
             this.okButton.Location = new Point(345, 140);
-            this.okButton.Size = new Size(75, 21);
+            this.okButton.Size = new Size(75, 25);
             this.okButton.Text = "&OK";
             this.okButton.Click += new EventHandler(this.btnOK_Click);
             this.AcceptButton = this.okButton;

@@ -65,7 +65,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             this.okButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.okButton.DialogResult = DialogResult.OK;
             this.okButton.Location = new Point(457, 322);
-            this.okButton.Size = new Size(75, 21);
+            this.okButton.Size = new Size(75, 25);
             this.okButton.Text = "&OK";
             this.AcceptButton = this.okButton;
             this.CancelButton = this.okButton;

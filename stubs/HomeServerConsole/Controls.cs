@@ -70,6 +70,7 @@ namespace Microsoft.HomeServer.Controls
         {
             Text = "Shut Down Server";
             ClientSize = new Size(300, 80);
+            StartPosition = FormStartPosition.CenterScreen;
             Controls.Add(new Label { Text = "The console would shut down the home server here.", Dock = DockStyle.Fill });
         }
     }
