@@ -46,8 +46,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         /// <summary>
         /// Takes comma-separated addresses, each six hex octets separated by ':' or '-', e.g.
-        /// "00:1A:2B:3C:4D:5E" or "00-1A-2B-3C-4D-5E". If a later entry throws, packets for earlier entries were already
-        /// sent.
+        /// "00:1A:2B:3C:4D:5E" or "00-1A-2B-3C-4D-5E". If a later entry throws, packets for
+        /// earlier entries were already sent.
         /// </summary>
         public static void SendWOLPacket(string macAddress)
         {

@@ -67,8 +67,17 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             File.Delete(file);
         }
 
+        /// <summary>
+        /// The tab has no way to be closed; its 25 s refresh would go on filling a disposed list.
+        /// </summary>
+        void StopRefresh()
+        {
+            if (Tab != null) ((System.Timers.Timer)Tab.GetType().GetField("m_RefreshTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Tab)).Dispose();
+        }
+
         public Harness Open()
         {
+            StopRefresh();
             List<IConsoleTab> tabs = ConsoleWindow.LoadTabs(Folder, new ConsoleServices());
             Tab = tabs.Single();
             Window = new ConsoleWindow(tabs);
@@ -193,6 +202,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         public void Dispose()
         {
             m_Timer.Stop();
+            StopRefresh();
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.Dispose();
             foreach (string path in Saved) Registry.LocalMachine.DeleteSubKeyTree(path, false);
             foreach (var value in m_Registry)
