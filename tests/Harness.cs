@@ -10,8 +10,6 @@ using System.Windows.Forms;
 using ConsoleHost;
 using Microsoft.HomeServer.Extensibility;
 using Microsoft.Win32;
-using Xunit;
-
 
 namespace HomeServerConsoleTab.AutoExit.Tests
 {
@@ -47,11 +45,15 @@ namespace HomeServerConsoleTab.AutoExit.Tests
             foreach (string path in Saved) Registry.LocalMachine.DeleteSubKeyTree(path, false);
             Set("ShowFirst20", 0);
             Set("CheckForUpdates", 0);
-            File.Delete(Path.Combine(Data, "autoexit.dat"));
-            File.Delete(Path.Combine(Data, "aestatistics.dat"));
+            DeleteFiles();
             m_Timer.Tick += Tick;
             m_Timer.Start();
             FillClients(clients.Length > 0 ? clients : new[] { "DESKTOP;Living room;127.0.0.2;1;00:11:22:33:44:55;10;0", "LAPTOP;Upstairs;127.0.0.3;0;66:77:88:99:AA:BB;6;1" });
+        }
+
+        static void DeleteFiles()
+        {
+            foreach (string name in new[] { "autoexit.dat", "aestatistics.dat", "autoexit.log" }) File.Delete(Path.Combine(Data, name));
         }
 
         public static void Set(string name, int value)
@@ -203,6 +205,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
         {
             m_Timer.Stop();
             StopRefresh();
+            DeleteFiles();
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.Dispose();
             foreach (string path in Saved) Registry.LocalMachine.DeleteSubKeyTree(path, false);
             foreach (var value in m_Registry)

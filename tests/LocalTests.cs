@@ -27,6 +27,7 @@ namespace HomeServerConsoleTab.AutoExit.Tests
                 Harness.Set("UseClient", 0);
                 h.Open();
                 string output = Harness.Stdout(() => h.Menu("DESKTOP", item), o => o.Contains("\n"));
+                Assert.Empty(h.Seen);
                 Assert.Equal(String.Format("sengcore: AESystemCall method={0} machine=127.0.0.2 timeout=30 reason=0x80040001 message={1}{2}\n", method, ConfigFile.DefaultWarningMessage, suffix), output);
             }
         }
