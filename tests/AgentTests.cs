@@ -116,6 +116,11 @@ namespace HomeServerConsoleTab.AutoExit.Tests
                 Harness.Set("Port", 65536);
                 h.Menu("OFFICE", "Shut Down");
                 Assert.Equal(new[] { "Warning: Please select a machine first!", "Warning: The machine is 'Offline', can't continue!", "Warning: IP invalid!", "Warning: Port invalid!" }, h.Seen);
+
+                Harness.Set("Port", AEProtocol.Port);
+                h.Menu("OFFICE", "Shut Down");
+                string log = Path.Combine(Harness.Data, "autoexit.log");
+                Assert.True(Harness.Pump(() => File.ReadAllText(log).Contains("OnError\tError occured:Connection refused (10061)")), File.ReadAllText(log));
             }
         }
     }
