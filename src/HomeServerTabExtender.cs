@@ -128,6 +128,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 //
                 m_RefreshTimer = new System.Timers.Timer();
                 m_RefreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_RefreshTimer_Elapsed);
+                m_RefreshTimer.SynchronizingObject = m_TabControl;
                 m_RefreshTimer.Interval = 25000;
                 m_RefreshTimer.Start(); 
 
@@ -142,6 +143,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 if (checkForUpdates != 0)
                 {
                     Thread thread = new Thread(new ThreadStart(_CheckForUpdates));
+                    thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
                 }                
             }
@@ -260,6 +262,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             try
             {
                 m_MachinesListview.BeginUpdate();
+                string selected = m_MachinesListview.SelectedItems.Count == 1 ? m_MachinesListview.SelectedItems[0].Text : null;
                 m_MachinesListview.Items.Clear();
                 WHSInfo info = new WHSInfo();
                 foreach (IComputerInfo ci in info.GetClientComputerInfo())
@@ -267,6 +270,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                     if (ci.ComputerName != null && ci.ComputerName.Length > 0)
                     {
                         ListViewItem lvItem = m_MachinesListview.Items.Add(ci.ComputerName);
+                        lvItem.Selected = ci.ComputerName == selected && m_MachinesListview.SelectedItems.Count == 0;
 
                         if (ci.IsOnline == 1)
                         {
@@ -288,7 +292,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                         catch (Exception exc)
                         {
                             lvItem.SubItems.Add("00:00:00:00:00:00");
-                            UIMessage.ShowErrorMessage("Error while retrieving Mac Address:" + exc.Message);
+                            Utility.WriteToLog(LogType.LOG_ERROR, module, "_FillMachinesListView", "Error while retrieving Mac Address:" + exc.Message);
                         }
                     }
                 }
@@ -307,8 +311,6 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                         header.Width = -2;
                     }
                 }
-
-                m_MachinesListview.EndUpdate();
             }
             catch (Exception e)
             {
@@ -316,6 +318,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 // This catch is when the console is being closed while filling this form
                 //
                 Utility.WriteToLog(LogType.LOG_MESSAGE, module, "_FillMachinesListView", "An error occured while refreshing the list, probably because the console was closing,error:" + e.Message);
+            }
+            finally
+            {
+                m_MachinesListview.EndUpdate();
             }
         }
 
@@ -347,7 +353,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 WHSInfo info = new WHSInfo();
                 foreach (IComputerInfo ci in info.GetClientComputerInfo())
                 {
-                    if (ci.ComputerName.Equals(machine, StringComparison.OrdinalIgnoreCase))
+                    if (machine.Equals(ci.ComputerName, StringComparison.OrdinalIgnoreCase))
                     {
                         major = ci.OSMajorNumber;
                         minor = ci.OSMinorNumber;
@@ -432,6 +438,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         private void _CreateActionPopupMenu()
         {
+            m_ContextMenu.Dispose();
             m_ContextMenu = new RightClickMenu();
             m_ContextMenu.Name = "AEActionPopupMenu";
             m_MachinesListview.ContextMenuStrip = m_ContextMenu;
@@ -655,6 +662,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                         {
                             Cursor.Current = Cursors.WaitCursor;
                             m_ShutdownInfo.key = 0x2F6;
+                            m_ShutdownInfo.warningmessage = ShutdownSettings.WarningMessage;
                             m_ShutdownInfo.machine = m_MachinesListview.SelectedItems[0].SubItems[2].Text;
                             if (m_ShutdownInfo.machine == null)
                             {

@@ -55,8 +55,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", "Port ok");
 
 
-            // Each call creates a new sender and replaces any previous one in tcpSender, and the
-            // handlers below read the field.
+            // Each request has an engine of its own (see _SendAction), so its sender in tcpSender is
+            // replaced by no other request, and the handlers below read the field.
             tcpSender = new AESender(ipAddress, port);
             tcpSender.OnConnect +=new AESender.ConnectionDelegate(tcpSender_OnConnect);
             tcpSender.OnDisconnect +=new AESender.ConnectionDelegate(tcpSender_OnDisconnect);
@@ -101,26 +101,28 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
         {
             try
             {
+                // Each request gets an engine of its own, so that a request started while another
+                // waits to be sent neither changes what the other sends nor takes its sender.
+                ShutdownEngine request = new ShutdownEngine();
 
                 // tcpSender_OnConnect picks the wire format from m_messageType, so it is set here
                 // before _Connect starts the connection. Only SENDMESSAGE uses the short message
                 // format; every other method is sent as a full action.
-                this.m_messageType = MessageType.Action;
+                request.m_messageType = MessageType.Action;
                 if (shutdownMethod == Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SENDMESSAGE)
                 {
-                    this.m_messageType = MessageType.Message;
+                    request.m_messageType = MessageType.Message;
                 }
 
 
                 Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "SendAction", string.Format("Try to connect to machine {0} on port {1}", shutdownInfo.machine, port));
-                _Connect(shutdownInfo.machine, port);
+                request._Connect(shutdownInfo.machine, port);
 
 
                 // tcpSender_OnConnect reads these two fields when it builds the action, so they
-                // describe the request in progress. There is one set per instance, so only one
-                // remote request at a time is tracked.
-                m_ShutdownInfo = shutdownInfo;
-                m_ShutdownMethod = shutdownMethod;
+                // describe the request in progress: one set per request.
+                request.m_ShutdownInfo = shutdownInfo;
+                request.m_ShutdownMethod = shutdownMethod;
                 // A result of 0 only means the connect step returned without throwing. An invalid
                 // IP or port only shows a warning inside _Connect and still ends here with 0.
                 // Delivery and failures after this point go only to the log through the tcpSender

@@ -11,15 +11,17 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
         /// </summary>
         private static int SendPacket(byte[] macAddress)
         {
-            System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient();
-            client.Connect(System.Net.IPAddress.Broadcast, 9);
-            byte[] datagram = new byte[102];
-            for (int i = 0; i < 6; i++) { datagram[i] = 0xff; }
-            // Copy k starts at offset k*6, so the copies fill bytes 6 through 101.
-            for (int i = 1; i <= 16; i++) {
-                for (int j = 0; j < 6; j++) { datagram[i * 6 + j] = macAddress[j]; }
+            using (System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient())
+            {
+                client.Connect(System.Net.IPAddress.Broadcast, 9);
+                byte[] datagram = new byte[102];
+                for (int i = 0; i < 6; i++) { datagram[i] = 0xff; }
+                // Copy k starts at offset k*6, so the copies fill bytes 6 through 101.
+                for (int i = 1; i <= 16; i++) {
+                    for (int j = 0; j < 6; j++) { datagram[i * 6 + j] = macAddress[j]; }
+                }
+                return client.Send(datagram, datagram.Length);
             }
-            return client.Send(datagram, datagram.Length);
         }
 
         /// <summary>
@@ -33,9 +35,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             foreach (string subKey in key.GetSubKeyNames())
             {
                 Microsoft.Win32.RegistryKey key2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows Home Server\Transport\Clients\" + subKey);
-                if (key2.GetValue("MachineName").ToString().Equals(computerName, StringComparison.OrdinalIgnoreCase))
+                if (computerName.Equals(key2.GetValue("MachineName") as string, StringComparison.OrdinalIgnoreCase))
                 {
                     macAddress = key2.GetValue("MacAddress").ToString();
+                    key2.Close();
                     break;
                 }
                 key2.Close();

@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.HomeServer.HomeServerConsoleTab.AutoExit;
+using Microsoft.Win32;
+using WHSInfoIF;
 using Xunit;
 
 namespace HomeServerConsoleTab.AutoExit.Tests
@@ -88,6 +90,25 @@ namespace HomeServerConsoleTab.AutoExit.Tests
                 h.Dialogs(form => { Harness.All(form).OfType<Microsoft.HomeServer.Controls.PropertyPageEditableTextBoxField>().Single().Text = "Dinner||is ready"; Harness.Ok(form); });
                 h.Menu("DESKTOP", "Send message");
                 Assert.Equal("MSG||2||15||Dinneris ready||10||0||EOT", agent.Wait());
+            }
+        }
+
+        [Fact]
+        public void Actions_FollowTheServersListAndEachReachesItsOwnPc()
+        {
+            using (Harness h = new Harness("DESKTOP;;127.0.0.2;1;;10;0", "LAPTOP;;127.0.0.3;0;;10;0").Open())
+            using (Agent desktop = new Agent("127.0.0.2"), laptop = new Agent("127.0.0.3"))
+            {
+                // LAPTOP has come online since the list was filled, and the server lists a client
+                // with no name before the others.
+                Harness.FillClients("DESKTOP;;127.0.0.2;1;;10;0", "LAPTOP;;127.0.0.3;1;;10;0");
+                for (int n = 0; new WHSInfo().GetClientComputerInfo()[0].ComputerName != null; n++)
+                    Registry.LocalMachine.CreateSubKey(WHSInfo.ClientsKey + @"\nameless" + n).Close();
+                h.Menu("LAPTOP", "Shut Down");
+                h.Menu("DESKTOP", "Reboot");
+                Assert.StartsWith("ACT||2||1||", laptop.Wait());
+                Assert.StartsWith("ACT||2||3||", desktop.Wait());
+                Assert.Empty(h.Seen);
             }
         }
 

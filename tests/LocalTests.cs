@@ -66,9 +66,12 @@ namespace HomeServerConsoleTab.AutoExit.Tests
                 h.Menu("LAPTOP", "Wake On Lan");
                 h.Menu("BAD", "Wake On Lan");
                 h.Menu("DESKTOP", "Wake On Lan");
-                Assert.Equal(new[] { "Info: Wake up message was sent!", "Error: Length of MacAddress should be 6 instead of 3", "Warning: The machine is 'Online', can't continue!" }, h.Seen);
+                // DESKTOP has gone offline since the list was filled.
+                Harness.FillClients("DESKTOP;;127.0.0.2;0;00:11:22:33:44:56;10;0");
+                h.Menu("DESKTOP", "Wake On Lan");
+                Assert.Equal(new[] { "Info: Wake up message was sent!", "Error: Length of MacAddress should be 6 instead of 3", "Warning: The machine is 'Online', can't continue!", "Info: Wake up message was sent!" }, h.Seen);
                 IPEndPoint from = null;
-                foreach (string mac in new[] { "001122334455", "66778899AABB" })
+                foreach (string mac in new[] { "001122334455", "66778899AABB", "001122334456" })
                 {
                     byte[] packet = listener.Receive(ref from);
                     Assert.Equal(102, packet.Length);
