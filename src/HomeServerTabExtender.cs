@@ -115,7 +115,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
                 m_ShutdownInfo.reason = ShutdownReason.MajorApplication | ShutdownReason.MinorMaintenance | ShutdownReason.FlagPlanned;
                 m_ShutdownInfo.warningmessage = ShutdownSettings.WarningMessage;
-                m_ShutdownInfo.warningtime = Convert.ToInt32(ShutdownSettings.TimeOut);
+                m_ShutdownInfo.warningtime = ShutdownSettings.TimeOut;
                 m_ShutdownInfo.useforce = ShutdownSettings.UseForce;
 
                 //
@@ -234,23 +234,23 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             columnHeaderDesc.Width = 200;
             m_MachinesListview.Columns.Add(columnHeaderDesc);
 
-            ColumnHeader columnHeader3 = new ColumnHeader();
-            columnHeader3.Text = "IP Address";
-            columnHeader3.Name = "IpAddressHeader";
-            columnHeader3.Width = 200;
-            m_MachinesListview.Columns.Add(columnHeader3);
+            ColumnHeader columnHeaderIp = new ColumnHeader();
+            columnHeaderIp.Text = "IP Address";
+            columnHeaderIp.Name = "IpAddressHeader";
+            columnHeaderIp.Width = 200;
+            m_MachinesListview.Columns.Add(columnHeaderIp);
 
-            ColumnHeader columnHeader4 = new ColumnHeader();
-            columnHeader4.Text = "Online?";
-            columnHeader4.Name = "StatusHeader";
-            columnHeader4.Width = 200;
-            m_MachinesListview.Columns.Add(columnHeader4);
+            ColumnHeader columnHeaderStatus = new ColumnHeader();
+            columnHeaderStatus.Text = "Online?";
+            columnHeaderStatus.Name = "StatusHeader";
+            columnHeaderStatus.Width = 200;
+            m_MachinesListview.Columns.Add(columnHeaderStatus);
 
-            ColumnHeader columnHeader5 = new ColumnHeader();
-            columnHeader5.Text = "MAC address";
-            columnHeader5.Name = "MacAddressHeader";
-            columnHeader5.Width = 200;
-            m_MachinesListview.Columns.Add(columnHeader5);
+            ColumnHeader columnHeaderMac = new ColumnHeader();
+            columnHeaderMac.Text = "MAC address";
+            columnHeaderMac.Name = "MacAddressHeader";
+            columnHeaderMac.Width = 200;
+            m_MachinesListview.Columns.Add(columnHeaderMac);
 
             m_MachinesListview.Height = m_TabControl.Height - m_ConsoleToolBar.Height;
             m_MachinesListview.Width = m_TabControl.Width;
@@ -432,7 +432,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             toolBarButton = new ConsoleToolBarButton(text);
             toolBarButton.Visible = true;
             toolBarButton.Image = image;
-            toolBarButton.Click += new System.EventHandler(eventHandler.Invoke);
+            toolBarButton.Click += eventHandler;
             m_ConsoleToolBar.Items.Add(toolBarButton);
         }
 
@@ -477,7 +477,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             rmcMenu.Text = text;
             rmcMenu.Image = image;
 
-            rmcMenu.Click += new EventHandler(eventHandler.Invoke);
+            rmcMenu.Click += eventHandler;
             m_ContextMenu.Items.Add(rmcMenu);
         }
         #endregion
@@ -513,16 +513,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
         {
             get
             {
-                Bitmap diskses = null;
+                Bitmap image = null;
                 try
                 {
-                    diskses = Properties.Resources.autoexit;
+                    image = Properties.Resources.autoexit;
                 } 
                 catch (System.Exception exc)
                 {
                     UIMessage.ShowErrorMessage("Exception occured during loading of image:" + exc.Message);
                 }
-                return diskses;
+                return image;
             }
         }
 
@@ -545,9 +545,9 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         void m_SettingsButton_Click(object sender, EventArgs e)
         {
-            DlgSettings dialog1 = new DlgSettings();
-            dialog1.ShowDialog();
-            dialog1.Dispose();
+            DlgSettings dialog = new DlgSettings();
+            dialog.ShowDialog();
+            dialog.Dispose();
             ConfigFile.Load(Application.StartupPath + @"\autoexit.dat");
             //
             // Reset values of the settings
@@ -555,7 +555,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             //
             m_ShutdownInfo.reason = ShutdownReason.MajorApplication | ShutdownReason.MinorMaintenance | ShutdownReason.FlagPlanned;
             m_ShutdownInfo.warningmessage = ShutdownSettings.WarningMessage;
-            m_ShutdownInfo.warningtime = Convert.ToInt32(ShutdownSettings.TimeOut);
+            m_ShutdownInfo.warningtime = ShutdownSettings.TimeOut;
             m_ShutdownInfo.useforce = ShutdownSettings.UseForce;
         }
 
@@ -565,7 +565,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             {
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.UseShellExecute = true;
-                info.FileName = @"http://www.vendor.example/link.php?id=25";
+                info.FileName = Globals.DonateUrl;
                 m_Process = Process.Start(info);
             }
             catch (Exception exc)
@@ -576,16 +576,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         void m_StatisticsButton_Click(object sender, EventArgs e)
         {
-            DlgStatistics dialog1 = new DlgStatistics();
-            dialog1.ShowDialog();
-            dialog1.Dispose();
+            DlgStatistics dialog = new DlgStatistics();
+            dialog.ShowDialog();
+            dialog.Dispose();
         }
 
         void m_AboutButton_Click(object sender, EventArgs e)
         {
-            DlgAbout dialog1 = new DlgAbout();
-            dialog1.ShowDialog();
-            dialog1.Dispose();
+            DlgAbout dialog = new DlgAbout();
+            dialog.ShowDialog();
+            dialog.Dispose();
         }
         //
         // Popupmenu items
@@ -620,8 +620,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 {
                     try
                     {
-                        Microsoft.HomeServer.Controls.ShutdownDialog shutdownEngine = new ShutdownDialog();
-                        shutdownEngine.Show();
+                        ShutdownDialog shutdownDialog = new ShutdownDialog();
+                        shutdownDialog.Show();
                     }
                     catch (Exception exc)
                     {
