@@ -24,25 +24,25 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         private AESender tcpSender;
 
-        private Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.MessageType m_messageType;
+        private MessageType m_messageType;
         private ShutdownInfo m_ShutdownInfo;
-        private Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod m_ShutdownMethod;
+        private ShutdownMethod m_ShutdownMethod;
 
         void _Connect(string ipAddress, int port)
         {
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", string.Format("Try to connect to {0} on port {1}.", ipAddress, port));
-            IPAddress iPAddress;
+            Utility.WriteToLog(LogType.DEBUG, module, "Connect", string.Format("Try to connect to {0} on port {1}.", ipAddress, port));
+            IPAddress address;
 
             // TryParse accepts only a literal IPv4 or IPv6 address and does no name lookup. The
             // caller passes shutdownInfo.machine, so remote actions need that field to hold an
             // address.
-            if (!IPAddress.TryParse(ipAddress, out iPAddress))
+            if (!IPAddress.TryParse(ipAddress, out address))
             {
                 UIMessage.ShowWarningMessage("IP invalid!");
                 return;
             }
 
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", "IP ok");
+            Utility.WriteToLog(LogType.DEBUG, module, "Connect", "IP ok");
 
 
             // Accepts ports 1 to 65535. Both 0 and 65536 are rejected.
@@ -52,7 +52,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 return;
             }
 
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", "Port ok");
+            Utility.WriteToLog(LogType.DEBUG, module, "Connect", "Port ok");
 
 
             // Each request has an engine of its own (see _SendAction), so its sender in tcpSender is
@@ -64,12 +64,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             tcpSender.OnReceived +=new AESender.ConnectionDelegate(tcpSender_OnReceived);
             tcpSender.OnSent +=new AESender.ConnectionDelegate(tcpSender_OnSend);
 
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", "Now connect...");
+            Utility.WriteToLog(LogType.DEBUG, module, "Connect", "Now connect...");
 
 
             if (tcpSender == null)
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.DEBUG, module, "Connect", "The tcpsender==null!!!");
+                Utility.WriteToLog(LogType.DEBUG, module, "Connect", "The tcpsender==null!!!");
                 return;
             }
 
@@ -91,13 +91,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             }
             catch(Exception ex)
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.ERROR, module, "Disconnect", ex.Message);
+                Utility.WriteToLog(LogType.ERROR, module, "Disconnect", ex.Message);
             }
         }
 
 
 
-        int _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod shutdownMethod, ShutdownInfo shutdownInfo, int port)
+        int _SendAction(ShutdownMethod shutdownMethod, ShutdownInfo shutdownInfo, int port)
         {
             try
             {
@@ -109,13 +109,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 // before _Connect starts the connection. Only SENDMESSAGE uses the short message
                 // format; every other method is sent as a full action.
                 request.m_messageType = MessageType.Action;
-                if (shutdownMethod == Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SENDMESSAGE)
+                if (shutdownMethod == ShutdownMethod.SENDMESSAGE)
                 {
                     request.m_messageType = MessageType.Message;
                 }
 
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "SendAction", string.Format("Try to connect to machine {0} on port {1}", shutdownInfo.machine, port));
+                Utility.WriteToLog(LogType.DEBUG, module, "SendAction", string.Format("Try to connect to machine {0} on port {1}", shutdownInfo.machine, port));
                 request._Connect(shutdownInfo.machine, port);
 
 
@@ -131,7 +131,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             }
             catch(Exception ex)
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.LogType.ERROR, module, "SendAction", ex.Message);
+                Utility.WriteToLog(LogType.ERROR, module, "SendAction", ex.Message);
                 // 998 is returned only when an exception escapes the code above.
                 return 998;
             }
@@ -146,12 +146,12 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 // Sends nothing for one second after the connection is up. The wait blocks
                 // whichever thread raises OnConnect.
                 Thread.Sleep(1000);
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("Connected"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "Connected");
 
 
                 if (m_messageType == MessageType.Action)
                 {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("MessageType.Action"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "MessageType.Action");
 
 
                 AEMessage aeMessage = new AEMessage();
@@ -160,7 +160,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 aeMessage.ShutdownType = (int)m_ShutdownMethod;
                 // "||" is removed from the message field, so "a||b" is sent as "ab". ReasonText
                 // below carries the same text unchanged.
-                aeMessage.MessageText = m_ShutdownInfo.warningmessage.Replace("||", "");
+                aeMessage.MessageText = m_ShutdownInfo.warningmessage.Replace(AEProtocol.Sep, "");
                 aeMessage.MessageTimeout = m_ShutdownInfo.warningtime;
                 aeMessage.ReasonCode = 80040001;
                 aeMessage.ReasonText = m_ShutdownInfo.warningmessage;
@@ -171,7 +171,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
 
                 //  Send data...
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("Send data"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "Send data");
 
 
                 // The action format puts AEProtocol.Sep between every field, including before Eot.
@@ -181,45 +181,43 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 // reordering or adding fields changes the protocol.
                 this.tcpSender.SendData(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}", AEProtocol.Sep, AEProtocol.Act, aeMessage.Version, aeMessage.ShutdownType, aeMessage.MessageText, aeMessage.MessageTimeout, aeMessage.ReasonCode, aeMessage.ReasonText, aeMessage.UserName, aeMessage.UserPassword, aeMessage.ExtraData, aeMessage.ExtraData2, AEProtocol.Eot));
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("Finished sending data"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "Finished sending data");
             }
             else if (m_messageType == MessageType.Message)
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("MessageType.Message"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "MessageType.Message");
 
 
                 //  Send data...
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("Send data"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "Send data");
                 // The message format has 7 items and 6 separators: Msg, Version, the SENDMESSAGE
                 // number, the text with "||" removed, "10", "0", Eot.
-                this.tcpSender.SendData(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}", AEProtocol.Sep, AEProtocol.Msg, AEProtocol.Version, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SENDMESSAGE, m_ShutdownInfo.warningmessage.Replace("||", string.Empty), "10", "0", AEProtocol.Eot));
+                this.tcpSender.SendData(string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}", AEProtocol.Sep, AEProtocol.Msg, AEProtocol.Version, (int)ShutdownMethod.SENDMESSAGE, m_ShutdownInfo.warningmessage.Replace(AEProtocol.Sep, string.Empty), "10", "0", AEProtocol.Eot));
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", string.Format("Finished sending data"));
+                Utility.WriteToLog(LogType.DEBUG, module, "OnConnect", "Finished sending data");
             }
 
             }
             catch (Exception ex)
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.ERROR, module, "OnConnect", ex.Message);
+                Utility.WriteToLog(LogType.ERROR, module, "OnConnect", ex.Message);
             }
         }
 
 
         void tcpSender_OnDisconnect(Socket socket)
         {
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnDisconnect", string.Format("Disconnected"));
+            Utility.WriteToLog(LogType.DEBUG, module, "OnDisconnect", "Disconnected");
         }
 
         void tcpSender_OnError(string errorMessage, Socket socket, int errorCode)
         {
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.ERROR, module, "OnError", string.Format("Error occured:{0} ({1})", errorMessage, errorCode));
+            Utility.WriteToLog(LogType.ERROR, module, "OnError", string.Format("Error occured:{0} ({1})", errorMessage, errorCode));
         }
 
         void tcpSender_OnReceived(Socket socket)
         {
-            string strResult = tcpSender.DataReceived;
-
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnReceived", string.Format("Received:{0}",strResult));
+            Utility.WriteToLog(LogType.DEBUG, module, "OnReceived", string.Format("Received:{0}", tcpSender.DataReceived));
 
             // The first reply closes the connection, so each connection carries exactly one
             // request and one answer.
@@ -228,7 +226,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 
         void tcpSender_OnSend(Socket socket)
         {
-            Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "OnSend", string.Format("Sent:{0}", tcpSender.DataSent));
+            Utility.WriteToLog(LogType.DEBUG, module, "OnSend", string.Format("Sent:{0}", tcpSender.DataSent));
         }
 
 
@@ -263,15 +261,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SHUTDOWNFORCE, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.SHUTDOWNFORCE, shutdownInfo, aePort);
                 }
                 else
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Local>Calling engine..."));
+                    Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", "Local>Calling engine...");
                     // The local path returns the native call's result unchanged, so its codes are
                     // mixed with 0 and 998 from the remote path.
-                    return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SHUTDOWNFORCE, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
+                    return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.SHUTDOWNFORCE, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
                 }
             }
             else
@@ -281,13 +279,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SHUTDOWN, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.SHUTDOWN, shutdownInfo, aePort);
                 }
                 else
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", string.Format("Local>Calling engine..."));
-                    return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SHUTDOWN, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
+                    Utility.WriteToLog(LogType.DEBUG, module, "ShutDown", "Local>Calling engine...");
+                    return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.SHUTDOWN, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
                 }
             }
         }
@@ -307,13 +305,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 int aePort = Utility.ReadIntFromRegistry(@"SOFTWARE\TelraRen\AutoExit",
                    "Port", AEProtocol.Port);
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "CancelShutdown", string.Format("Remote>Send to port:{0}", aePort));
-                return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.CANCEL, shutdownInfo, aePort);
+                Utility.WriteToLog(LogType.DEBUG, module, "CancelShutdown", string.Format("Remote>Send to port:{0}", aePort));
+                return _SendAction(ShutdownMethod.CANCEL, shutdownInfo, aePort);
             }
             else
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "CancelShutdown", string.Format("Local>Calling engine..."));
-                return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.CANCEL, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
+                Utility.WriteToLog(LogType.DEBUG, module, "CancelShutdown", "Local>Calling engine...");
+                return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.CANCEL, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
             }
         }
 
@@ -332,13 +330,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.RESTARTFORCE, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.RESTARTFORCE, shutdownInfo, aePort);
                 }
                 else
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Local>Calling engine..."));
-                    return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.RESTARTFORCE, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Reboot", "Local>Calling engine...");
+                    return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.RESTARTFORCE, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
                 }
             }
             else
@@ -348,13 +346,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.RESTART, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.RESTART, shutdownInfo, aePort);
                 }
                 else
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Reboot", string.Format("Local>Calling engine..."));
-                    return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.RESTART, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Reboot", "Local>Calling engine...");
+                    return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.RESTART, shutdownInfo.reserved, shutdownInfo.warningtime, (int)shutdownInfo.reason, shutdownInfo.warningmessage, shutdownInfo.reserved2, shutdownInfo.macaddress);
                 }
             }
         }
@@ -381,13 +379,10 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
             
 			SaveStatistics();
            
-            string localhostName = shutdownInfo.machine;
-            
             // Starts mstsc with "-v" followed by the machine name. mstsc must be found through the
             // normal process search. The method returns 0 as soon as the process is started and
             // does not wait for it.
-            string arguments = "-v " + localhostName;
-            Process.Start("mstsc", arguments);
+            Process.Start("mstsc", "-v " + shutdownInfo.machine);
             return 0;
         }
         
@@ -410,13 +405,13 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 int aePort = Utility.ReadIntFromRegistry(@"SOFTWARE\TelraRen\AutoExit",
                    "PortTray", AEProtocol.PortTray);
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "SendMessage", string.Format("Remote>Send to port:{0}", aePort));
-                return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SENDMESSAGE, shutdownInfo, aePort);
+                Utility.WriteToLog(LogType.DEBUG, module, "SendMessage", string.Format("Remote>Send to port:{0}", aePort));
+                return _SendAction(ShutdownMethod.SENDMESSAGE, shutdownInfo, aePort);
             }
             else
             {
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "SendMessage", string.Format("Local>Calling engine..."));
-                return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, 15, 0, 0, 0, shutdownInfo.warningmessage, string.Empty, string.Empty);
+                Utility.WriteToLog(LogType.DEBUG, module, "SendMessage", "Local>Calling engine...");
+                return NativeDll.AESystemCall(shutdownInfo.key, shutdownInfo.machine, (int)ShutdownMethod.SENDMESSAGE, 0, 0, 0, shutdownInfo.warningmessage, string.Empty, string.Empty);
             }
         }
 
@@ -437,16 +432,16 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 int aePort = Utility.ReadIntFromRegistry(@"SOFTWARE\TelraRen\AutoExit",
                    "Port", AEProtocol.Port);
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Sleepaction", string.Format("Remote>Send to port:{0}", aePort));
+                Utility.WriteToLog(LogType.DEBUG, module, "Sleepaction", string.Format("Remote>Send to port:{0}", aePort));
                 int result;
                 if (force)
                 {
                     // With force the request is sent as SUSPEND, otherwise as SLEEP.
-                    result = _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SUSPEND, shutdownInfo, aePort);
+                    result = _SendAction(ShutdownMethod.SUSPEND, shutdownInfo, aePort);
                 }
                 else
                 {
-                    result = _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.SLEEP, shutdownInfo, aePort);
+                    result = _SendAction(ShutdownMethod.SLEEP, shutdownInfo, aePort);
                 }
                 return result;
             }
@@ -473,15 +468,15 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 int aePort = Utility.ReadIntFromRegistry(@"SOFTWARE\TelraRen\AutoExit",
                    "Port", AEProtocol.Port);
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Hibernateaction", string.Format("Remote>Send to port:{0}", aePort));
+                Utility.WriteToLog(LogType.DEBUG, module, "Hibernateaction", string.Format("Remote>Send to port:{0}", aePort));
                 int result;
                 if (force)
                 {
-                    result = _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.HIBERNATE, shutdownInfo, aePort);
+                    result = _SendAction(ShutdownMethod.HIBERNATE, shutdownInfo, aePort);
                 }
                 else
                 {
-                    result = _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.HIBERNATESILENT, shutdownInfo, aePort);
+                    result = _SendAction(ShutdownMethod.HIBERNATESILENT, shutdownInfo, aePort);
                 }
                 return result;
             }
@@ -509,8 +504,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Logoffaction", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.FORCELOGOFF, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Logoffaction", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.FORCELOGOFF, shutdownInfo, aePort);
                 }
                 else
                 {
@@ -524,8 +519,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
 				SaveStatistics();
                 if (remote)
                 {
-                    Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "Logoffaction", string.Format("Remote>Send to port:{0}", aePort));
-                    return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.LOGOFF, shutdownInfo, aePort);
+                    Utility.WriteToLog(LogType.DEBUG, module, "Logoffaction", string.Format("Remote>Send to port:{0}", aePort));
+                    return _SendAction(ShutdownMethod.LOGOFF, shutdownInfo, aePort);
                 }
                 else
                 {
@@ -550,8 +545,8 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
                 int aePort = Utility.ReadIntFromRegistry(@"SOFTWARE\TelraRen\AutoExit",
                     "PortTray", AEProtocol.PortTray);
 
-                Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.Utility.WriteToLog(LogType.DEBUG, module, "LockWorkstationaction", string.Format("Remote>Send to port:{0}", aePort));
-                return _SendAction(Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.ShutdownMethod.LOCK, shutdownInfo, aePort);
+                Utility.WriteToLog(LogType.DEBUG, module, "LockWorkstationaction", string.Format("Remote>Send to port:{0}", aePort));
+                return _SendAction(ShutdownMethod.LOCK, shutdownInfo, aePort);
             }
             else
             {
@@ -567,7 +562,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.AutoExit
         /// </summary>
         public static int SystemCall2(int key, int shutdownType, string messageText, int messageTimeout, int reasonCode, string reasonText, int reserved1, string reserved2)
         {
-            return Microsoft.HomeServer.HomeServerConsoleTab.AutoExit.NativeDll.AESystemCall2(key, shutdownType, messageText, messageTimeout, reasonCode, reasonText, reserved1, reserved2);
+            return NativeDll.AESystemCall2(key, shutdownType, messageText, messageTimeout, reasonCode, reasonText, reserved1, reserved2);
         }
     }
 }
